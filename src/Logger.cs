@@ -528,5 +528,14 @@ namespace Logging
             }
             return sb.ToString();
         }
+
+        /// <summary>
+        /// The context derived from the arguments: the first one that is a UnityEngine.Object, or
+        /// null when there is none or no arguments at all.
+        /// </summary>
+        private static UnityEngine.Object AutoContext(object[] objs)
+        {
+            return objs == null ? null : objs.OfType<UnityEngine.Object>().FirstOrDefault();
+        }
     }
 }
