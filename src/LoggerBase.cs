@@ -108,14 +108,19 @@ namespace Logging
     /// </summary>
     internal class LoggerGeneric<TE> : LoggerBase where TE : struct, IConvertible
     {
-        static LoggerGeneric<TE> _instance;
+        static volatile LoggerGeneric<TE> _instance;
+        static readonly object instanceLock = new object();
 
         internal static LoggerGeneric<TE> Instance {
             get {
                 // Created lazily on first use, once per closed generic type. Creation registers
-                // the instance with LoggerRegistry.
+                // the instance with LoggerRegistry. The lock keeps it to one instance across threads.
                 if (_instance == null) {
-                    _instance = new LoggerGeneric<TE>(typeof(TE));
+                    lock (instanceLock) {
+                        if (_instance == null) {
+                            _instance = new LoggerGeneric<TE>(typeof(TE));
+                        }
+                    }
                 }
                 return _instance;
             }

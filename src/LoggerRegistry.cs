@@ -11,7 +11,7 @@ namespace Logging
     {
         /// <summary>
         /// Holds one entry per enum type. Entries are added only by the LoggerGeneric constructor
-        /// and are never removed.
+        /// and are never removed. Every access takes a lock on this dictionary.
         /// </summary>
         private static Dictionary<Type, LoggerBase> loggersByType = new Dictionary<Type, LoggerBase>();
 
@@ -19,7 +19,10 @@ namespace Logging
         {
             // Dictionary.Add throws on a duplicate type. The single Instance per enum type keeps
             // this to one call.
-            loggersByType.Add(enumType, logger);
+            lock (loggersByType)
+            {
+                loggersByType.Add(enumType, logger);
+            }
         }
 
         internal static LoggerGeneric<TEnum> GetLogger<TEnum>() where TEnum : struct, IConvertible
@@ -39,12 +42,18 @@ namespace Logging
             Type genericType = typeof(LoggerGeneric<>).MakeGenericType(new[] { loggerCategoryType });
             PropertyInfo instanceProperty = genericType.GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static);
             logger = (LoggerBase)instanceProperty.GetValue(null, null);
-            return loggersByType.TryGetValue(loggerCategoryType, out logger);
+            lock (loggersByType)
+            {
+                return loggersByType.TryGetValue(loggerCategoryType, out logger);
+            }
         }
 
         public static IEnumerable<KeyValuePair<Type, LoggerBase>> ListLoggers()
         {
-            return loggersByType;
+            lock (loggersByType)
+            {
+                return new List<KeyValuePair<Type, LoggerBase>>(loggersByType);
+            }
         }
     }
 }

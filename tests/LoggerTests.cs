@@ -195,6 +195,16 @@ namespace Logging.Tests
             Assert.Equal(LogLevel.DEBUG, logger.GetMaxVerbosityLevel((int)TestCategories.AI, includeGlobal: true));
             Logger.Debug(TestCategories.NETWORK, "global debug");
             Assert.Equal("Log: global debug\n", Printed());
+
+            // Another thread creates loggers for the runtime's enum types while this one lists them.
+            Type[] enumTypes = Array.FindAll(typeof(object).Assembly.GetTypes(), t => t.IsEnum && t.IsPublic);
+            Thread worker = new Thread(() => Array.ForEach(enumTypes, t => Logger.TrySetGlobalLevel(t, LogLevel.WARNING)));
+            worker.Start();
+            while (worker.IsAlive)
+            {
+                Assert.NotEmpty(LoggerRegistry.ListLoggers());
+            }
+            Assert.All(enumTypes, t => Assert.Contains(LoggerRegistry.ListLoggers(), pair => pair.Key == t));
         }
 
         [Fact]
