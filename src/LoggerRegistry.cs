@@ -32,16 +32,15 @@ namespace Logging
 
         /// <summary>
         /// Reading Instance through reflection forces the logger to be created and registered, so
-        /// the following lookup finds it. The value from the property is then replaced by the
-        /// dictionary entry.
+        /// the following lookup finds it.
         /// </summary>
         public static bool TryGetOrCreateLogger(Type loggerCategoryType, out LoggerBase logger)
         {
             // MakeGenericType checks the struct/IConvertible constraints on the type that is
             // passed in.
-            Type genericType = typeof(LoggerGeneric<>).MakeGenericType(new[] { loggerCategoryType });
+            Type genericType = typeof(LoggerGeneric<>).MakeGenericType(loggerCategoryType);
             PropertyInfo instanceProperty = genericType.GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static);
-            logger = (LoggerBase)instanceProperty.GetValue(null, null);
+            instanceProperty.GetValue(null, null);
             lock (loggersByType)
             {
                 return loggersByType.TryGetValue(loggerCategoryType, out logger);
